@@ -1,0 +1,20 @@
+namespace Cybeno.SMS.Service {
+    partial class CybenoService {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing) {
+            if (disposing && (components != null)) {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Component Designer generated code
+
+        private void InitializeComponent() {
+            this.ServiceName = "Cybeno.SMS.Service";
+        }
+
+        #endregion
+    }
+}
