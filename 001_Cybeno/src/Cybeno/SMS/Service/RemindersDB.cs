@@ -72,4 +72,85 @@ namespace Cybeno.SMS.Service {
 			}
 		}
 	}
+	
+	[Table(Name="AppointmentReminders")]
+	public partial class AppointmentReminders {
+		[Column(Name="AppointmentID")]
+		public int AppointmentID_ { get; set; }
+		
+		[Column(Name="ReminderID")]
+		public int ReminderID_ { get; set; }
+	}
+	
+	[Table(Name="Appointments")]
+	public partial class Appointments {
+		[Column(Name="AppointmentID", IsPrimaryKey=true)]
+		public int AppointmentID_ { get; set; }
+		
+		[Column(Name="To")]
+		public string To { get; set; }
+		
+		[Column(Name="TemplateID")]
+		public System.Nullable<int> TemplateID_ { get; set; }
+		
+		[Column(Name="CustomMessage")]
+		public string CustomMessage { get; set; }
+		
+		[Column(Name="Occurs")]
+		public System.DateTime Occurs { get; set; }
+	}
+	
+	[Table(Name="Historic")]
+	public partial class Historic {
+		[Column(Name="AppointmentID", IsPrimaryKey=true)]
+		public int AppointmentID_ { get; set; }
+		
+		[Column(Name="ReminderID", IsPrimaryKey=true)]
+		public int ReminderID_ { get; set; }
+		
+		[Column(Name="Date", IsPrimaryKey=true)]
+		public System.DateTime Date { get; set; }
+		
+		[Column(Name="SentTo")]
+		public string SentTo { get; set; }
+		
+		[Column(Name="Message")]
+		public string Message { get; set; }
+		
+		[Column(Name="SentOK")]
+		public bool SentOK { get; set; }
+	}
+	
+	[Table(Name="Reminders")]
+	public partial class Reminders {
+		[Column(Name="ReminderID", IsPrimaryKey=true)]
+		public int ReminderID_ { get; set; }
+		
+		[Column(Name="Days")]
+		public int Days { get; set; }
+		
+		[Column(Name="Hours")]
+		public int Hours { get; set; }
+		
+		[Column(Name="Minutes")]
+		public int Minutes { get; set; }
+	}
+	
+	[Table(Name="Settings")]
+	public partial class Settings {
+		[Column(Name="Key", IsPrimaryKey=true)]
+		public string Key { get; set; }
+		
+		[Column(Name="Value")]
+		public string Value { get; set; }
+	}
+	
+	[Table(Name="Templates")]
+	public partial class Templates {
+		[Column(Name="TemplateID", IsPrimaryKey=true)]
+		public int TemplateID_ { get; set; }
+		
+		[Column(Name="Text")]
+		public string Text { get; set; }
+	}
 }
