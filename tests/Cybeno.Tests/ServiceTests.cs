@@ -4,7 +4,8 @@ using Xunit;
 
 namespace Cybeno.Tests {
     public class ServiceTests {
-        static readonly DateTime Soon = DateTime.Today.AddHours(DateTime.Now.Hour + 2);
+        static readonly DateTime Now = DateTime.Now;
+        static readonly DateTime Soon = Now.Date.AddHours(Now.Hour + 2);
 
         static ReminderSite NewSite() {
             ReminderSite site = new ReminderSite();
