@@ -36,7 +36,7 @@ namespace Cybeno.SMS.Gateway {
             Dictionary<string, string> form = new Dictionary<string, string>();
             foreach (string pair in data.Split('&')) {
                 int i = pair.IndexOf('=');
-                if (i > 0) form[pair.Substring(0, i)] = Uri.UnescapeDataString(pair.Substring(i + 1).Replace('+', ' '));
+                if (i > 0) form[pair.Substring(0, i)] = Uri.UnescapeDataString(pair.Substring(i + 1));
             }
             foreach (string field in new[] { "TM_ACTION", "TM_LOGIN", "TM_PASSWORD", "to", "message" }) {
                 if (!form.ContainsKey(field) || form[field].Length == 0) return "ERROR: missing field " + field;
