@@ -82,9 +82,10 @@ namespace Cybeno.Tests {
 
         /// <summary>
         /// Starts the service, waits until its first pass shows <paramref name="done"/>, then asks
-        /// it to stop (SIGTERM) and checks that it ends.
+        /// it to stop (SIGTERM) and checks that it ends. With <paramref name="change"/>, it makes
+        /// that change while the service runs and waits for the next pass to show <paramref name="nextDone"/>.
         /// </summary>
-        public void RunPass(Func<bool> done) {
+        public void RunPass(Func<bool> done, Action change = null, Func<bool> nextDone = null) {
             ProcessStartInfo start = new ProcessStartInfo("mono-service", "--no-daemon \"-l:" + Path.Combine(Dir, "lock") + "\" Cybeno.SMS.Service.exe") {
                 WorkingDirectory = Bin, UseShellExecute = false
             };
@@ -93,6 +94,11 @@ namespace Cybeno.Tests {
                 try {
                     for (int i = 0; i < 300 && !done(); i++) Thread.Sleep(100);
                     Assert.True(done(), "the pass did not happen: " + Log());
+                    if (change != null) {
+                        change();
+                        for (int i = 0; i < 900 && !nextDone(); i++) Thread.Sleep(100);
+                        Assert.True(nextDone(), "the next pass did not happen: " + Log());
+                    }
                 } finally {
                     Process.Start("kill", "-TERM " + service.Id).WaitForExit();
                     Assert.True(service.WaitForExit(30000), "the service did not stop");

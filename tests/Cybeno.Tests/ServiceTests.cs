@@ -28,7 +28,7 @@ namespace Cybeno.Tests {
                 site.RunPass(() => site.Outbox().Length >= 2);
 
                 string text = "Cita el " + Soon.ToShortDateString() + " a las " + Soon.ToShortTimeString();
-                Assert.Equal(new[] { " 600111222 ; 600333444\t" + text, "600555666\tMensaje propio" }, site.Outbox());
+                Assert.Equal(new[] { "600111222;600333444\t" + text, "600555666\tMensaje propio" }, site.Outbox());
                 Assert.Equal(new[] { "1 600111222;600333444 " + text + " True", "2 600555666 Mensaje propio True" },
                     site.Rows("SELECT AppointmentID, SentTo, Message, SentOK FROM Historic ORDER BY AppointmentID").Select(r => string.Join(" ", r)));
 
@@ -56,6 +56,30 @@ namespace Cybeno.Tests {
 
                 Assert.Empty(site.Outbox());
                 Assert.Equal(new[] { "False", "False" }, site.Rows("SELECT SentOK FROM Historic").Select(r => r[0].ToString()));
+            }
+        }
+
+        [Fact]
+        public void SettingsChangedWhileRunningAreUsedOnTheNextPass() {
+            using (ReminderSite site = NewSite()) {
+                site.Exec("INSERT INTO Settings VALUES ('SERVICEURL', @p0), ('SERVICEMOBILE', 'cybeno'), ('SERVICEPASS', 'otra')", site.GatewayURL);
+                site.RunPass(() => site.Log().Contains("ERROR: wrong login or password"),
+                    () => site.Exec("UPDATE Settings SET Value = 'secreto' WHERE [Key] = 'SERVICEPASS'"), () => site.Outbox().Length > 0);
+
+                Assert.Equal(new[] { "False", "True" }, site.Rows("SELECT SentOK FROM Historic ORDER BY Date").Select(r => r[0].ToString()));
+            }
+        }
+
+        [Fact]
+        public void ChangesThatFailedToSaveAreNotTriedAgain() {
+            using (ReminderSite site = NewSite()) {
+                // The database refuses new rows for one pass, as when another program holds it.
+                site.Exec("CREATE TRIGGER Ocupada BEFORE INSERT ON Settings BEGIN SELECT RAISE(ABORT, 'database is locked'); END");
+                site.RunPass(() => site.Log().Contains("Error inesperado"),
+                    () => site.Exec("DROP TRIGGER Ocupada"), () => site.Log().Contains("Parámetros de configuración de Cybeno SMS inválidos"));
+
+                Assert.Equal(3, site.Rows("SELECT * FROM Settings").Count);
+                Assert.Equal(new[] { "False" }, site.Rows("SELECT SentOK FROM Historic").Select(r => r[0].ToString()));
             }
         }
     }

@@ -64,8 +64,9 @@ namespace Servicio.SMS.Cybeno {
         /// </summary>
         public override void Commit(System.Collections.IDictionary savedState) {
             try {
-                ServiceController sc = new ServiceController("Cybeno.SMS.Service");
-                sc.Start();
+                using (ServiceController sc = new ServiceController("Cybeno.SMS.Service")) {
+                    sc.Start();
+                }
             } catch (System.Exception excpt) {
                 throw new InstallException("03 - " + excpt.Message);
             }

@@ -173,7 +173,7 @@ namespace Cybeno.SMS.Service {
 
                                 string sTo = "";
                                 // Trims each recipient and rejoins them, so " a ; b" becomes "a;b"
-                                // for the history row.
+                                // for the gateway and the history row.
                                 foreach (string s in reminder.To.Split(';')) {
                                     if (sTo.Length > 0) sTo += ";";
                                     sTo += s.Trim();
@@ -199,7 +199,7 @@ namespace Cybeno.SMS.Service {
                                 if ((sServiceURL.Length == 0) || (sServicePass.Length == 0) || (sServiceMobile.Length == 0)) {
                                     WriteToEventLog("Parámetros de configuración de Cybeno SMS inválidos", EventLogEntryType.Warning);
                                 } else {
-                                    string sError = CybenoGateway.SendMessage(sServiceURL, sServiceMobile, sServicePass, reminder.To, MessageText);
+                                    string sError = CybenoGateway.SendMessage(sServiceURL, sServiceMobile, sServicePass, sTo, MessageText);
                                     // The gateway returns an empty string on success, otherwise
                                     // the error text.
                                     if (sError.Length > 0) WriteToLogFile(sError); else historic.SentOK = true;
@@ -215,8 +215,9 @@ namespace Cybeno.SMS.Service {
                     }
                 } catch (Exception excpt) {
                     // Any exception ends the current pass; the next pass runs after the usual
-                    // wait.
+                    // wait, on a new context, so inserts that failed to save are not tried again.
                     WriteToEventLog("Error inesperado: " + excpt.Message, EventLogEntryType.Error);
+                    remindersDB = new RemindersDB(remindersDB.Connection);
                 }
 
                 // Esperar 60 segundos hasta la siguiente verificación...
@@ -237,7 +238,7 @@ namespace Cybeno.SMS.Service {
         /// </summary>
         private string LoadSetting(string sKey) {
             var settings = remindersDB.Settings.Where(setting => setting.Key == sKey);
-            if (settings.Count() > 0) return settings.Single().Value; else {
+            if (settings.Count() > 0) return settings.Select(s => s.Value).Single(); else {
                 Settings setting = new Settings() { Key = sKey, Value = "" };
                 remindersDB.Settings.InsertOnSubmit(setting);
                 remindersDB.SubmitChanges();
@@ -252,12 +253,13 @@ namespace Cybeno.SMS.Service {
         /// </summary>
         private void WriteToEventLog(string sMessage, EventLogEntryType type) {
             try {
-                EventLog eventLog = new EventLog() { Source = "Cybeno.SMS.Service" };
-                eventLog.WriteEntry(sMessage, type);
-                WriteToLogFile(sMessage);
+                using (EventLog eventLog = new EventLog() { Source = "Cybeno.SMS.Service" }) {
+                    eventLog.WriteEntry(sMessage, type);
+                }
             } catch {
                 // Do nothing...
             }
+            WriteToLogFile(sMessage);
         }
 
         private void WriteToLogFile(string sMessage) {
