@@ -76,22 +76,22 @@ namespace Cybeno.SMS.Service {
 	[Table(Name="AppointmentReminders")]
 	public partial class AppointmentReminders {
 		[Column(Name="AppointmentID")]
-		public int AppointmentID_ { get; set; }
+		public int AppointmentID { get; set; }
 		
 		[Column(Name="ReminderID")]
-		public int ReminderID_ { get; set; }
+		public int ReminderID { get; set; }
 	}
 	
 	[Table(Name="Appointments")]
 	public partial class Appointments {
 		[Column(Name="AppointmentID", IsPrimaryKey=true)]
-		public int AppointmentID_ { get; set; }
+		public int AppointmentID { get; set; }
 		
 		[Column(Name="To")]
 		public string To { get; set; }
 		
 		[Column(Name="TemplateID")]
-		public System.Nullable<int> TemplateID_ { get; set; }
+		public System.Nullable<int> TemplateID { get; set; }
 		
 		[Column(Name="CustomMessage")]
 		public string CustomMessage { get; set; }
@@ -103,10 +103,10 @@ namespace Cybeno.SMS.Service {
 	[Table(Name="Historic")]
 	public partial class Historic {
 		[Column(Name="AppointmentID", IsPrimaryKey=true)]
-		public int AppointmentID_ { get; set; }
+		public int AppointmentID { get; set; }
 		
 		[Column(Name="ReminderID", IsPrimaryKey=true)]
-		public int ReminderID_ { get; set; }
+		public int ReminderID { get; set; }
 		
 		[Column(Name="Date", IsPrimaryKey=true)]
 		public System.DateTime Date { get; set; }
@@ -124,7 +124,7 @@ namespace Cybeno.SMS.Service {
 	[Table(Name="Reminders")]
 	public partial class Reminders {
 		[Column(Name="ReminderID", IsPrimaryKey=true)]
-		public int ReminderID_ { get; set; }
+		public int ReminderID { get; set; }
 		
 		[Column(Name="Days")]
 		public int Days { get; set; }
@@ -148,7 +148,7 @@ namespace Cybeno.SMS.Service {
 	[Table(Name="Templates")]
 	public partial class Templates {
 		[Column(Name="TemplateID", IsPrimaryKey=true)]
-		public int TemplateID_ { get; set; }
+		public int TemplateID { get; set; }
 		
 		[Column(Name="Text")]
 		public string Text { get; set; }

@@ -118,19 +118,19 @@ namespace Cybeno.SMS.Service {
                     var reminders = from app in remindersDB.Appointments
                                     where app.Occurs >= DateTime.Now
                                     join appRem in remindersDB.AppointmentReminders
-                                    on app.AppointmentID_ equals appRem.AppointmentID_
+                                    on app.AppointmentID equals appRem.AppointmentID
                                     join Rem in remindersDB.Reminders
-                                    on appRem.ReminderID_ equals Rem.ReminderID_
+                                    on appRem.ReminderID equals Rem.ReminderID
                                     select new {
                                         To = app.To,
-                                        TemplateID = app.TemplateID_,
+                                        TemplateID = app.TemplateID,
                                         CustomMessage = app.CustomMessage,
                                         Occurs = app.Occurs,
                                         Days = Rem.Days,
                                         Hours = Rem.Hours,
                                         Minutes = Rem.Minutes,
-                                        AppointmentID = app.AppointmentID_,
-                                        ReminderID = Rem.ReminderID_
+                                        AppointmentID = app.AppointmentID,
+                                        ReminderID = Rem.ReminderID
                                     };
 
                     foreach (var reminder in reminders) {
@@ -146,7 +146,7 @@ namespace Cybeno.SMS.Service {
                             // Any earlier row with SentOK for this pair blocks a resend. Failed
                             // attempts leave SentOK false, so the pair is retried every pass until
                             // it succeeds or the appointment time passes.
-                            var historics = remindersDB.Historic.Where(h => h.AppointmentID_.Equals(reminder.AppointmentID) && h.ReminderID_.Equals(reminder.ReminderID));
+                            var historics = remindersDB.Historic.Where(h => h.AppointmentID.Equals(reminder.AppointmentID) && h.ReminderID.Equals(reminder.ReminderID));
                             if (historics.Count() > 0) {
                                 foreach (Historic h in historics) if (h.SentOK) bSend = false;
                             }
@@ -158,7 +158,7 @@ namespace Cybeno.SMS.Service {
                                 // Otherwise exactly one Templates row must match, or Single throws
                                 // and the rest of this pass is abandoned.
                                 if (reminder.TemplateID == 0) MessageText = reminder.CustomMessage; else {
-                                    var templates = remindersDB.Templates.Where(t => (((int?)t.TemplateID_) == reminder.TemplateID));
+                                    var templates = remindersDB.Templates.Where(t => (((int?)t.TemplateID) == reminder.TemplateID));
                                     MessageText = templates.Select(t => t.Text).Single();
                                 }
                                 // Skipped without a history row, so the pair is checked again on
@@ -180,8 +180,8 @@ namespace Cybeno.SMS.Service {
                                 }
 
                                 Historic historic = new Historic() {
-                                    AppointmentID_ = reminder.AppointmentID,
-                                    ReminderID_ = reminder.ReminderID,
+                                    AppointmentID = reminder.AppointmentID,
+                                    ReminderID = reminder.ReminderID,
                                     Date = DateTime.Now,
                                     SentTo = sTo,
                                     Message = MessageText,
