@@ -158,7 +158,7 @@ namespace Cybeno.SMS.Service {
                                 // Otherwise exactly one Templates row must match, or Single throws
                                 // and the rest of this pass is abandoned.
                                 if (reminder.TemplateID == 0) MessageText = reminder.CustomMessage; else {
-                                    var templates = remindersDB.Templates.Where(t => (((int?)t.TemplateID) == reminder.TemplateID));
+                                    var templates = remindersDB.Templates.Where(t => t.TemplateID == reminder.TemplateID);
                                     MessageText = templates.Select(t => t.Text).Single();
                                 }
                                 // Skipped without a history row, so the pair is checked again on
